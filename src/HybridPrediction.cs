@@ -1,0 +1,32 @@
+namespace LUCS_Evaluation
+{
+    class HybridPrediction : CFPrediction
+    {
+        public HybridPrediction(double[,] source, bool[,] mask, double[,,,] real)
+            : base(source, mask, real)
+        {
+        }
+
+        public override double predictionInPoint(int u, int o, int sc, int sl)
+        {
+            // Despite their names, userToUser holds the item-based estimate and itemToItem the
+            // user-based one.
+            double userToUser = calculateServicesImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
+            double itemToItem = calculateUsersImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
+            double prediction;
+            // A zero estimate is treated as absent, so the other is used alone; lambda then
+            // weights the user-based estimate.
+            if (userToUser == 0) { prediction = itemToItem; }
+            else if (itemToItem == 0) { prediction = userToUser; }
+            else
+            {
+                //calculate CF-predictions using hybrid approach
+                prediction = lambda * itemToItem + ((1 - lambda) * userToUser);
+            }
+            //make sure availability is <=1
+            if (prediction > 1) { prediction = 1; }
+
+            return prediction;
+        }
+    }
+}
