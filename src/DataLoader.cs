@@ -14,7 +14,7 @@ namespace LUCS_Evaluation
         /// The order sets which region has which first index. The paths are joined to the current
         /// working directory, not to the executable's folder.
         /// </summary>
-        private string[] files = new string[] { @"\input\AsiaSingapore.txt", @"\input\AsiaTokyo.txt", @"\input\EuIreland.txt", @"\input\SaBrasil.txt", @"\input\UsEastVirginia.txt", @"\input\UsWestCalifornia.txt", @"\input\UsWestOregon.txt" };
+        private string[] files = new string[] { @"/input/AsiaSingapore.txt", @"/input/AsiaTokyo.txt", @"/input/EuIreland.txt", @"/input/SaBrasil.txt", @"/input/UsEastVirginia.txt", @"/input/UsWestCalifornia.txt", @"/input/UsWestOregon.txt" };
         private static int RANK = 7;
 
         public DataLoader()

@@ -9,7 +9,7 @@ namespace LUCS_Evaluation
         /// Resolved against the process working directory at construction, so output lands wherever
         /// the program was started from, not next to the executable.
         /// </summary>
-        private string currentDirectory = Environment.CurrentDirectory + "\\output\\";
+        private string currentDirectory = Environment.CurrentDirectory + "/output/";
 
         public DataWriter() { }
 
