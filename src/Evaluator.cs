@@ -637,8 +637,8 @@ namespace LUCS_Evaluation
             {
                 for (int j = 0; j < (RANK * RANK); j++)
                 {
-                    // The CF cell (u, j) is looked up as flat number u*7 + j.
-                    this.maskCf[u, j] = this.cfDensity.Contains((u * RANK) + j) || (this.cfDensity.Count == 0);
+                    // The CF cell (u, j) is looked up as flat number u*49 + j.
+                    this.maskCf[u, j] = this.cfDensity.Contains((u * RANK * RANK) + j) || (this.cfDensity.Count == 0);
                 }
             }
             for (int u = 0; u < RANK; u++)
