@@ -19,7 +19,7 @@ namespace LUCS_Evaluation
             + "  heuristics <repeat>" + Environment.NewLine
             + "  locations <density> <repeat> <uloc> <sloc> <uName> <sName>";
 
-        private static int Main(string[] args)
+        internal static int Main(string[] args)
         {
             Evaluator evaluator = new Evaluator();
             ThreadStart experiment = parseExperiment(evaluator, args);
