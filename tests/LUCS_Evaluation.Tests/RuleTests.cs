@@ -14,6 +14,10 @@ namespace LUCS_Evaluation.Tests
     public class RuleTests
     {
         private const int RANK = 7;
+        /// <summary>
+        /// Splits the flat numbers 0..2400 into cells, through the program's own convertToIndexes.
+        /// </summary>
+        private static readonly ExposedPrediction grid = new ExposedPrediction();
 
         private class ExposedPrediction : GenericPrediction
         {
@@ -24,11 +28,10 @@ namespace LUCS_Evaluation.Tests
         [Fact]
         public void ConvertToIndexesSplitsAFlatNumberMostSignificantFirst()
         {
-            ExposedPrediction prediction = new ExposedPrediction();
-            Assert.Equal(new int[] { 2, 6, 2, 6 }, prediction.Convert(1000));
+            Assert.Equal(new int[] { 2, 6, 2, 6 }, grid.Convert(1000));
             for (int n = 0; n < 2401; n++)
             {
-                int[] r = prediction.Convert(n);
+                int[] r = grid.Convert(n);
                 Assert.All(r, index => Assert.InRange(index, 0, RANK - 1));
                 Assert.Equal(n, r[0] * 343 + r[1] * 49 + r[2] * 7 + r[3]);
             }
@@ -38,7 +41,7 @@ namespace LUCS_Evaluation.Tests
         public void SortSimilaritySortsLargestFirstAndKeepsEachValuesPosition()
         {
             double[] similarity = new double[] { 0.2, 0.9, -1, 0.5 };
-            int[] indexes = new ExposedPrediction().Sort(similarity, 4);
+            int[] indexes = grid.Sort(similarity, 4);
             Assert.Equal(new double[] { 0.9, 0.5, 0.2, -1 }, similarity);
             Assert.Equal(new int[] { 1, 3, 0, 2 }, indexes);
         }
@@ -80,9 +83,9 @@ namespace LUCS_Evaluation.Tests
 
             for (int n = 0; n < 2401; n++)
             {
-                int u = n / 343, k = n / 49 % RANK, i = n / RANK % RANK, j = n % RANK;
-                double expected = (loadIntensity || k == 0) ? double.Parse("0." + u + k + i + j, CultureInfo.InvariantCulture) : 0;
-                Assert.Equal(expected, data[u, k, i, j]);
+                int[] c = grid.Convert(n);
+                double expected = (loadIntensity || c[1] == 0) ? double.Parse("0." + String.Concat(c), CultureInfo.InvariantCulture) : 0;
+                Assert.Equal(expected, data[c[0], c[1], c[2], c[3]]);
             }
         }
 
@@ -106,17 +109,18 @@ namespace LUCS_Evaluation.Tests
             bool[,,,] mask = new bool[RANK, RANK, RANK, RANK];
             for (int n = 0; n < 2401; n++)
             {
-                source[n / 343, n / 49 % RANK, n / RANK % RANK, n % RANK] = 0.5 + random.NextDouble() / 2;
-                mask[n / 343, n / 49 % RANK, n / RANK % RANK, n % RANK] = random.Next(2) == 0;
+                int[] c = grid.Convert(n);
+                source[c[0], c[1], c[2], c[3]] = 0.5 + random.NextDouble() / 2;
+                mask[c[0], c[1], c[2], c[3]] = random.Next(2) == 0;
             }
             LUCSPrediction lucs = new LUCSPrediction(source, mask, true);
 
             for (int n = 0; n < 2401; n++)
             {
-                int u = n / 343, o = n / 49 % RANK, sc = n / RANK % RANK, sl = n % RANK;
-                if (mask[u, o, sc, sl])
+                int[] c = grid.Convert(n);
+                if (mask[c[0], c[1], c[2], c[3]])
                 {
-                    Assert.Equal(source[u, o, sc, sl], lucs.predictionInPoint(u, o, sc, sl), 12);
+                    Assert.Equal(source[c[0], c[1], c[2], c[3]], lucs.predictionInPoint(c[0], c[1], c[2], c[3]), 12);
                 }
             }
             // Every choice of known axes (bits 8 u, 4 o, 2 sc, 1 sl) of the point (2, 3, 4, 5).
@@ -128,7 +132,7 @@ namespace LUCS_Evaluation.Tests
                 int count = 0;
                 for (int n = 0; n < 2401; n++)
                 {
-                    int[] cell = new int[] { n / 343, n / 49 % RANK, n / RANK % RANK, n % RANK };
+                    int[] cell = grid.Convert(n);
                     if (mask[cell[0], cell[1], cell[2], cell[3]] && Enumerable.Range(0, 4).All(axis => known[axis] == -1 || known[axis] == cell[axis]))
                     {
                         sum += source[cell[0], cell[1], cell[2], cell[3]];
