@@ -291,6 +291,7 @@ namespace LUCS_Evaluation
             for (int j = 0; j < repeat; j++)
             {
                 // Refilling before the steps makes each repeat start with every cell listed.
+                this.missingParam.Clear();
                 this.missingParam.AddRange(this.testingSet);
                 this.clearDensity();
                 this.setDensity(density);
@@ -358,6 +359,7 @@ namespace LUCS_Evaluation
             double[] halleyRmseAccumulator = new double[11];
             for (int j = 0; j < repeat; j++)
             {
+                this.missingParam.Clear();
                 this.missingParam.AddRange(this.testingSet);
                 this.clearDensity();
                 this.setDensity(density);
