@@ -997,9 +997,7 @@ namespace LUCS_Evaluation
         }
 
         /// <summary>
-        /// RMSE counterpart of calculateMAEMissing. For codes above 4, only the -1 axes are hidden,
-        /// and only for points not in missing, so the two metrics hide different context for the
-        /// same code.
+        /// RMSE counterpart of calculateMAEMissing, hiding the same axes for the same code.
         /// </summary>
         public override double calculateRMSEMissing(ArrayList testingSet, ArrayList missing, int missingCode)
         {
@@ -1023,10 +1021,10 @@ namespace LUCS_Evaluation
                 }
                 else
                 {
-                    if ((indexes[0] == -1) && !missing.Contains(v)) uLoc = -1;
-                    if ((indexes[1] == -1) && !missing.Contains(v)) overload = -1;
-                    if ((indexes[2] == -1) && !missing.Contains(v)) sClass = -1;
-                    if ((indexes[3] == -1) && !missing.Contains(v)) sLoc = -1;
+                    if ((indexes[0] == -1) || ((indexes[0] == 0) && !missing.Contains(v))) uLoc = -1;
+                    if ((indexes[1] == -1) || ((indexes[1] == 0) && !missing.Contains(v))) overload = -1;
+                    if ((indexes[2] == -1) || ((indexes[2] == 0) && !missing.Contains(v))) sClass = -1;
+                    if ((indexes[3] == -1) || ((indexes[3] == 0) && !missing.Contains(v))) sLoc = -1;
                 }
 
                 double pre = predictionInPoint(uLoc, overload, sClass, sLoc);

@@ -101,15 +101,10 @@ namespace LUCS_Evaluation.Tests
             AssertSeries(series, 11, "rmseCode0", "rmseCode1", "rmseCode2", "rmseCode3", "rmseCode4", "rmseCode5", "rmseCode6", "rmseCode7", "rmseCode8", "rmseHybrid", "rmseLUCS");
             Assert.Single(series["rmseHybrid"].Distinct());
             Assert.Single(series["rmseLUCS"].Distinct());
-            // At step 0 every cell is listed as missing: codes 0 to 4 hide every axis alike, and
-            // codes 5 to 8 hide none, so they equal plain LUCS.
+            // At step 0 every cell is listed as missing: codes 0 to 4 hide every axis alike.
             for (int code = 1; code <= 4; code++)
             {
                 Assert.Equal(series["rmseCode0"][0], series["rmseCode" + code][0]);
-            }
-            for (int code = 5; code <= 8; code++)
-            {
-                Assert.Equal(series["rmseLUCS"][0], series["rmseCode" + code][0]);
             }
         }
 

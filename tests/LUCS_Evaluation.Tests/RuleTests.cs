@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -140,6 +141,33 @@ namespace LUCS_Evaluation.Tests
                     }
                 }
                 Assert.Equal(sum / count, lucs.predictionInPoint(known[0], known[1], known[2], known[3]), 12);
+            }
+        }
+
+        [Fact]
+        public void LucsRmseAndMaeHideTheSameAxesForEveryMissingCode()
+        {
+            double[,,,] source = new double[RANK, RANK, RANK, RANK];
+            bool[,,,] mask = new bool[RANK, RANK, RANK, RANK];
+            for (int n = 0; n < 2401; n++)
+            {
+                int[] c = grid.Convert(n);
+                source[c[0], c[1], c[2], c[3]] = 0.5 + n / 4802.0;
+                mask[c[0], c[1], c[2], c[3]] = n % 3 == 0;
+            }
+            LUCSPrediction lucs = new LUCSPrediction(source, mask, true);
+
+            // For one cell the RMSE is the absolute error, the MAE of that cell.
+            for (int n = 1; n < 2401; n += 97)
+            {
+                ArrayList cell = new ArrayList { n };
+                foreach (ArrayList listed in new ArrayList[] { cell, new ArrayList() })
+                {
+                    for (int code = 0; code <= 8; code++)
+                    {
+                        Assert.Equal(lucs.calculateMAEMissing(cell, listed, code), lucs.calculateRMSEMissing(cell, listed, code), 12);
+                    }
+                }
             }
         }
 
