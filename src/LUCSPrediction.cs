@@ -24,7 +24,8 @@ namespace LUCS_Evaluation
         /// </summary>
         private int topk = 3;
         /// <summary>
-        /// Correlations at or below this value are replaced by 1, the marker for "not a neighbour".
+        /// Correlations at or below this value are replaced by 2, the marker for "not a neighbour",
+        /// which no correlation reaches.
         /// </summary>
         private double simBarier = 0.5;
 
@@ -53,14 +54,13 @@ namespace LUCS_Evaluation
                 if (currentServiceLoc != sLoc)
                 {
                     similarity[sLoc] = calculateServLocSimilarity(currentServiceLoc, sLoc, source, mask);
-                    // The value 1 marks both this location itself and weak neighbours. As a side
-                    // effect, a correlation of exactly 1 is also excluded later.
+                    // The value 2 marks both this location itself and weak neighbours.
                     if (similarity[sLoc] <= simBarier)
-                        similarity[sLoc] = 1;
+                        similarity[sLoc] = 2;
                 }
                 else
                 {
-                    similarity[sLoc] = 1;
+                    similarity[sLoc] = 2;
                 }
             }
 
@@ -78,7 +78,7 @@ namespace LUCS_Evaluation
 
                 // Only neighbours observed at this exact user, overload and class contribute. The
                 // candidates are scanned in descending similarity.
-                if ((similarity[i] != 1) && mask[uLoc, overload, sClass, indexes[i]])
+                if ((similarity[i] != 2) && mask[uLoc, overload, sClass, indexes[i]])
                 {
                     steps++;
                     sumSim += similarity[i];
@@ -197,11 +197,11 @@ namespace LUCS_Evaluation
                 {
                     similarity[sClass] = calculateClassesSimilarity(currentClass, sClass, source, mask);
                     if (similarity[sClass] <= simBarier)
-                        similarity[sClass] = 1;
+                        similarity[sClass] = 2;
                 }
                 else
                 {
-                    similarity[sClass] = 1;
+                    similarity[sClass] = 2;
                 }
             }
 
@@ -216,7 +216,7 @@ namespace LUCS_Evaluation
                     break;
 
                 // Neighbours must be observed at this user, overload and service location.
-                if ((similarity[i] != 1) && mask[uLoc, overload, indexes[i], sLoc])
+                if ((similarity[i] != 2) && mask[uLoc, overload, indexes[i], sLoc])
                 {
                     steps++;
                     sumSim += similarity[i];
@@ -325,7 +325,7 @@ namespace LUCS_Evaluation
             double[] similarity = new double[RANK];
             double sumSim = 0;
 
-            // Entries the loop skips stay 0, which is not the marker 1. They only remain out of
+            // Entries the loop skips stay 0, which is not the marker 2. They only remain out of
             // use because the loop at 390 reads just index 0.
             for (int overload = 0; (overload < RANK) && (this.loadIntensity || (overload < 1)); overload++)
             {
@@ -333,11 +333,11 @@ namespace LUCS_Evaluation
                 {
                     similarity[overload] = calculateOverloadsSimilarity(currentOverload, overload, source, mask);
                     if (similarity[overload] <= simBarier)
-                        similarity[overload] = 1;
+                        similarity[overload] = 2;
                 }
                 else
                 {
-                    similarity[overload] = 1;
+                    similarity[overload] = 2;
                 }
 
             }
@@ -354,7 +354,7 @@ namespace LUCS_Evaluation
                 if (steps == this.topk)
                     break;
 
-                if ((similarity[i] != 1) && mask[uLoc, indexes[i], sClass, sLoc])
+                if ((similarity[i] != 2) && mask[uLoc, indexes[i], sClass, sLoc])
                 {
                     steps++;
                     double averageMyService = this.averageOverloadAvailability(indexes[i], source, mask);
@@ -464,11 +464,11 @@ namespace LUCS_Evaluation
                 {
                     similarity[uloc] = calculateUserLocsSimilarity(currentUserLoc, uloc, source, mask);
                     if (similarity[uloc] <= simBarier)
-                        similarity[uloc] = 1;
+                        similarity[uloc] = 2;
                 }
                 else
                 {
-                    similarity[uloc] = 1;
+                    similarity[uloc] = 2;
                 }
 
             }
@@ -483,7 +483,7 @@ namespace LUCS_Evaluation
                 if (steps == this.topk)
                     break;
 
-                if ((similarity[i] != 1) && mask[indexes[i], overload, sClass, sLoc])
+                if ((similarity[i] != 2) && mask[indexes[i], overload, sClass, sLoc])
                 {
                     steps++;
                     double averageMyUloc = this.averageUserLocAvailability(indexes[i], source, mask);
