@@ -51,8 +51,8 @@ namespace LUCS_Evaluation
             this.statisticsReal = this.dl.loadDataFromFiles(loadIntensity);
             // Must follow the load, because the CF table is built from statisticsReal.
             this.createStatisticsCf(loadIntensity);
-            double[,] matrix = new double[RANK, RANK];
-            double[,] actualRatings = new double[RANK, RANK];
+            double[,] realRatings = new double[RANK, RANK];
+            double[,] lucsRatings = new double[RANK, RANK];
             double[,] cfRatings = new double[RANK, RANK];
             double[,] ip = new double[RANK, RANK];
             double[,] up = new double[RANK, RANK];
@@ -70,7 +70,7 @@ namespace LUCS_Evaluation
                 {
                     for (int k = 0; k < RANK; k++)
                     {
-                        actualRatings[i, k] += lucspre.predictionInPoint(uloc, i, k, sloc);
+                        lucsRatings[i, k] += lucspre.predictionInPoint(uloc, i, k, sloc);
                         cfRatings[i, k] += hpre.predictionInPoint(uloc, i, k, sloc);
                         ip[i, k] += ipre.predictionInPoint(uloc, i, k, sloc);
                         up[i, k] += upre.predictionInPoint(uloc, i, k, sloc);
@@ -78,19 +78,19 @@ namespace LUCS_Evaluation
                         // With repeat 0 nothing is divided and the matrices are written as zeros.
                         if (j == (repeat - 1))
                         {
-                            actualRatings[i, k] = actualRatings[i, k] / ((double) repeat);
+                            lucsRatings[i, k] = lucsRatings[i, k] / ((double) repeat);
                             cfRatings[i, k] = cfRatings[i, k] / ((double) repeat);
                             ip[i, k] = ip[i, k] / ((double) repeat);
                             up[i, k] = up[i, k] / ((double) repeat);
                             // The true values are copied only once, since they do not change
                             // between repeats.
-                            matrix[i, k] = this.statisticsReal[uloc, i, k, sloc];
+                            realRatings[i, k] = this.statisticsReal[uloc, i, k, sloc];
                         }
                     }
                 }
                 this.status = j + 1;
             }
-            new DataWriter().writeEvaluateAtLocations(repeat, density, new double[][,] { matrix, actualRatings, cfRatings, ip, up }, uName, sName);
+            new DataWriter().writeEvaluateAtLocations(repeat, density, new double[][,] { realRatings, lucsRatings, cfRatings, ip, up }, uName, sName);
         }
 
         /// <summary>
@@ -277,17 +277,17 @@ namespace LUCS_Evaluation
             this.statisticsReal = this.dl.loadDataFromFiles(loadIntensity);
             this.createStatisticsCf(loadIntensity);
             this.generateAll();
-            double[] percentAccumulator = new double[11];
-            double[] rmseLAccumulator = new double[11];
-            double[] loadmpRmseAccumulator = new double[11];
-            double[] synipRmseAccumulator = new double[11];
-            double[] classRmseAccumulator = new double[11];
-            double[] intensityRmseAccumulator = new double[11];
-            double[] disebleRmseAccumulator = new double[11];
-            double[] plipRmseAccumulator = new double[11];
-            double[] halleyRmseAccumulator = new double[11];
-            double[] cRmseAccumulator = new double[11];
-            double[] hRmseAccumulator = new double[11];
+            double[] hybridRmseAccumulator = new double[11];
+            double[] lucsRmseAccumulator = new double[11];
+            double[] code1RmseAccumulator = new double[11];
+            double[] code2RmseAccumulator = new double[11];
+            double[] code3RmseAccumulator = new double[11];
+            double[] code4RmseAccumulator = new double[11];
+            double[] code5RmseAccumulator = new double[11];
+            double[] code6RmseAccumulator = new double[11];
+            double[] code7RmseAccumulator = new double[11];
+            double[] code0RmseAccumulator = new double[11];
+            double[] code8RmseAccumulator = new double[11];
             for (int j = 0; j < repeat; j++)
             {
                 // Refilling before the steps makes each repeat start with every cell listed.
@@ -310,35 +310,35 @@ namespace LUCS_Evaluation
                         int tenPercent = (this.testingSet.Count * 10) / 100;
                         this.RemoveFromMissing(tenPercent);
                     }
-                    percentAccumulator[i] += crms;
-                    rmseLAccumulator[i] += lrms;
-                    loadmpRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 1);
-                    synipRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 2);
-                    classRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 3);
-                    intensityRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 4);
-                    cRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 0);
-                    disebleRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 5);
-                    plipRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 6);
-                    halleyRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 7);
-                    hRmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 8);
+                    hybridRmseAccumulator[i] += crms;
+                    lucsRmseAccumulator[i] += lrms;
+                    code1RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 1);
+                    code2RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 2);
+                    code3RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 3);
+                    code4RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 4);
+                    code0RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 0);
+                    code5RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 5);
+                    code6RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 6);
+                    code7RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 7);
+                    code8RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 8);
                     if (j == (repeat - 1))
                     {
-                        loadmpRmseAccumulator[i] = loadmpRmseAccumulator[i] / ((double) repeat);
-                        synipRmseAccumulator[i] = synipRmseAccumulator[i] / ((double) repeat);
-                        classRmseAccumulator[i] = classRmseAccumulator[i] / ((double) repeat);
-                        intensityRmseAccumulator[i] = intensityRmseAccumulator[i] / ((double) repeat);
-                        cRmseAccumulator[i] = cRmseAccumulator[i] / ((double) repeat);
-                        disebleRmseAccumulator[i] = disebleRmseAccumulator[i] / ((double) repeat);
-                        plipRmseAccumulator[i] = plipRmseAccumulator[i] / ((double) repeat);
-                        halleyRmseAccumulator[i] = halleyRmseAccumulator[i] / ((double) repeat);
-                        hRmseAccumulator[i] = hRmseAccumulator[i] / ((double) repeat);
-                        percentAccumulator[i] = percentAccumulator[i] / ((double) repeat);
-                        rmseLAccumulator[i] = rmseLAccumulator[i] / ((double) repeat);
+                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / ((double) repeat);
+                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / ((double) repeat);
+                        code3RmseAccumulator[i] = code3RmseAccumulator[i] / ((double) repeat);
+                        code4RmseAccumulator[i] = code4RmseAccumulator[i] / ((double) repeat);
+                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / ((double) repeat);
+                        code5RmseAccumulator[i] = code5RmseAccumulator[i] / ((double) repeat);
+                        code6RmseAccumulator[i] = code6RmseAccumulator[i] / ((double) repeat);
+                        code7RmseAccumulator[i] = code7RmseAccumulator[i] / ((double) repeat);
+                        code8RmseAccumulator[i] = code8RmseAccumulator[i] / ((double) repeat);
+                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / ((double) repeat);
+                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / ((double) repeat);
                     }
                 }
                 this.status = j + 1;
             }
-            new DataWriter().writeEvaluateMissingParams(density, repeat, new double[][] { cRmseAccumulator, loadmpRmseAccumulator, synipRmseAccumulator, classRmseAccumulator, intensityRmseAccumulator, disebleRmseAccumulator, plipRmseAccumulator, halleyRmseAccumulator, hRmseAccumulator, percentAccumulator, rmseLAccumulator });
+            new DataWriter().writeEvaluateMissingParams(density, repeat, new double[][] { code0RmseAccumulator, code1RmseAccumulator, code2RmseAccumulator, code3RmseAccumulator, code4RmseAccumulator, code5RmseAccumulator, code6RmseAccumulator, code7RmseAccumulator, code8RmseAccumulator, hybridRmseAccumulator, lucsRmseAccumulator });
         }
 
         /// <summary>
@@ -352,11 +352,11 @@ namespace LUCS_Evaluation
             this.statisticsReal = this.dl.loadDataFromFiles(loadIntensity);
             this.createStatisticsCf(loadIntensity);
             this.generateAll();
-            double[] percentAccumulator = new double[11];
-            double[] rmseLAccumulator = new double[11];
-            double[] uniformRmseAccumulator = new double[11];
-            double[] rmseAccumulator = new double[11];
-            double[] halleyRmseAccumulator = new double[11];
+            double[] hybridRmseAccumulator = new double[11];
+            double[] lucsRmseAccumulator = new double[11];
+            double[] code1RmseAccumulator = new double[11];
+            double[] code0RmseAccumulator = new double[11];
+            double[] code2RmseAccumulator = new double[11];
             for (int j = 0; j < repeat; j++)
             {
                 this.missingParam.Clear();
@@ -374,23 +374,23 @@ namespace LUCS_Evaluation
                         int tenPercent = (this.testingSet.Count * 10) / 100;
                         this.RemoveFromMissing(tenPercent);
                     }
-                    percentAccumulator[i] += crms;
-                    rmseLAccumulator[i] += lrms;
-                    uniformRmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 1);
-                    rmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 0);
-                    halleyRmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 2);
+                    hybridRmseAccumulator[i] += crms;
+                    lucsRmseAccumulator[i] += lrms;
+                    code1RmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 1);
+                    code0RmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 0);
+                    code2RmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 2);
                     if (j == (repeat - 1))
                     {
-                        uniformRmseAccumulator[i] = uniformRmseAccumulator[i] / ((double) repeat);
-                        rmseAccumulator[i] = rmseAccumulator[i] / ((double) repeat);
-                        halleyRmseAccumulator[i] = halleyRmseAccumulator[i] / ((double) repeat);
-                        percentAccumulator[i] = percentAccumulator[i] / ((double) repeat);
-                        rmseLAccumulator[i] = rmseLAccumulator[i] / ((double) repeat);
+                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / ((double) repeat);
+                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / ((double) repeat);
+                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / ((double) repeat);
+                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / ((double) repeat);
+                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / ((double) repeat);
                     }
                 }
                 this.status = j + 1;
             }
-            new DataWriter().writeEvaluateNoiseInjected(density, repeat, new double[][] { rmseLAccumulator, percentAccumulator, rmseAccumulator, uniformRmseAccumulator, halleyRmseAccumulator });
+            new DataWriter().writeEvaluateNoiseInjected(density, repeat, new double[][] { lucsRmseAccumulator, hybridRmseAccumulator, code0RmseAccumulator, code1RmseAccumulator, code2RmseAccumulator });
         }
 
         /// <summary>
