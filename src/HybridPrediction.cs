@@ -9,19 +9,17 @@ namespace LUCS_Evaluation
 
         public override double predictionInPoint(int u, int o, int sc, int sl)
         {
-            // Despite their names, userToUser holds the item-based estimate and itemToItem the
-            // user-based one.
-            double userToUser = calculateServicesImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
-            double itemToItem = calculateUsersImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
+            double itemToItem = calculateServicesImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
+            double userToUser = calculateUsersImpact(u, (sc * RANK)+sl, statisticsOtherModel, maskTheirModel);
             double prediction;
             // A zero estimate is treated as absent, so the other is used alone; lambda then
             // weights the user-based estimate.
-            if (userToUser == 0) { prediction = itemToItem; }
-            else if (itemToItem == 0) { prediction = userToUser; }
+            if (itemToItem == 0) { prediction = userToUser; }
+            else if (userToUser == 0) { prediction = itemToItem; }
             else
             {
                 //calculate CF-predictions using hybrid approach
-                prediction = lambda * itemToItem + ((1 - lambda) * userToUser);
+                prediction = lambda * userToUser + ((1 - lambda) * itemToItem);
             }
             //make sure availability is <=1
             if (prediction > 1) { prediction = 1; }
