@@ -214,7 +214,7 @@ namespace LUCS_Evaluation
         /// <summary>
         /// Every test point counts, including observed ones the predictor returns exactly.
         /// </summary>
-        public override double calculateMAE(System.Collections.ArrayList testingSet)
+        public override double calculateMAE(ArrayList testingSet)
         {
             int misses = 0;
             double error = 0;
@@ -231,7 +231,7 @@ namespace LUCS_Evaluation
             return error / misses;
         }
 
-        public override double calculateRMSE(System.Collections.ArrayList testingSet)
+        public override double calculateRMSE(ArrayList testingSet)
         {
             int misses = 0;
             double error = 0;

@@ -33,7 +33,7 @@ namespace LUCS_Evaluation
                 {
                     for (int i = 0; i < RANK; i++)
                     {
-                        string[] ratings = data[h].Split(new char[] { '\t' });
+                        string[] ratings = data[h].Split('\t');
                         for (int j = 0; j < RANK; j++)
                         {
                             A[u, k, i, j] = Convert.ToDouble(ratings[j]);

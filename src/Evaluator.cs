@@ -78,10 +78,10 @@ namespace LUCS_Evaluation
                         // With repeat 0 nothing is divided and the matrices are written as zeros.
                         if (j == (repeat - 1))
                         {
-                            lucsRatings[i, k] = lucsRatings[i, k] / ((double) repeat);
-                            cfRatings[i, k] = cfRatings[i, k] / ((double) repeat);
-                            ip[i, k] = ip[i, k] / ((double) repeat);
-                            up[i, k] = up[i, k] / ((double) repeat);
+                            lucsRatings[i, k] = lucsRatings[i, k] / repeat;
+                            cfRatings[i, k] = cfRatings[i, k] / repeat;
+                            ip[i, k] = ip[i, k] / repeat;
+                            up[i, k] = up[i, k] / repeat;
                             // The true values are copied only once, since they do not change
                             // between repeats.
                             realRatings[i, k] = this.statisticsReal[uloc, i, k, sloc];
@@ -123,10 +123,10 @@ namespace LUCS_Evaluation
             double[] upRmseAccumulator = new double[10];
             for (int i = 0; i < repeat; i++)
             {
-                // 0x33 is 51, so j runs over 5..50. The mask only grows inside one pass, so each
+                // j runs over 5..50. The mask only grows inside one pass, so each
                 // higher density keeps the cells of the lower one. On the next repeat, dropping
                 // back to 5% shrinks it at random.
-                for (int j = 5; j < 0x33; j += 5)
+                for (int j = 5; j <= 50; j += 5)
                 {
                     this.setDensity(j);
                     GenericPrediction lucspre = new LUCSPrediction(this.statisticsReal, this.maskLucs, loadIntensity);
@@ -145,14 +145,14 @@ namespace LUCS_Evaluation
                     // be at least 1 for averages rather than raw sums.
                     if (i == (repeat - 1))
                     {
-                        lucsMaeAccumulator[(j / 5) - 1] = lucsMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        lucsRmseAccumulator[(j / 5) - 1] = lucsRmseAccumulator[(j / 5) - 1] / ((double) repeat);
-                        hybMaeAccumulator[(j / 5) - 1] = hybMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        hybRmseAccumulator[(j / 5) - 1] = hybRmseAccumulator[(j / 5) - 1] / ((double) repeat);
-                        ipMaeAccumulator[(j / 5) - 1] = ipMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        ipRmseAccumulator[(j / 5) - 1] = ipRmseAccumulator[(j / 5) - 1] / ((double) repeat);
-                        upMaeAccumulator[(j / 5) - 1] = upMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        upRmseAccumulator[(j / 5) - 1] = upRmseAccumulator[(j / 5) - 1] / ((double) repeat);
+                        lucsMaeAccumulator[(j / 5) - 1] = lucsMaeAccumulator[(j / 5) - 1] / repeat;
+                        lucsRmseAccumulator[(j / 5) - 1] = lucsRmseAccumulator[(j / 5) - 1] / repeat;
+                        hybMaeAccumulator[(j / 5) - 1] = hybMaeAccumulator[(j / 5) - 1] / repeat;
+                        hybRmseAccumulator[(j / 5) - 1] = hybRmseAccumulator[(j / 5) - 1] / repeat;
+                        ipMaeAccumulator[(j / 5) - 1] = ipMaeAccumulator[(j / 5) - 1] / repeat;
+                        ipRmseAccumulator[(j / 5) - 1] = ipRmseAccumulator[(j / 5) - 1] / repeat;
+                        upMaeAccumulator[(j / 5) - 1] = upMaeAccumulator[(j / 5) - 1] / repeat;
+                        upRmseAccumulator[(j / 5) - 1] = upRmseAccumulator[(j / 5) - 1] / repeat;
                     }
                 }
                 this.status = i + 1;
@@ -177,7 +177,7 @@ namespace LUCS_Evaluation
             double[] tunedRmseAccumulator = new double[10];
             for (int i = 0; i < repeat; i++)
             {
-                for (int j = 5; j < 0x33; j += 5)
+                for (int j = 5; j <= 50; j += 5)
                 {
                     this.setDensity(j);
                     GenericPrediction lucspre = new LUCSPrediction(this.statisticsReal, this.maskLucs, loadIntensity);
@@ -188,10 +188,10 @@ namespace LUCS_Evaluation
                     tunedRmseAccumulator[(j / 5) - 1] += tunedpre.calculateRMSE(this.testingSet);
                     if (i == (repeat - 1))
                     {
-                        lucsMaeAccumulator[(j / 5) - 1] = lucsMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        lucsRmseAccumulator[(j / 5) - 1] = lucsRmseAccumulator[(j / 5) - 1] / ((double) repeat);
-                        tunedMaeAccumulator[(j / 5) - 1] = tunedMaeAccumulator[(j / 5) - 1] / ((double) repeat);
-                        tunedRmseAccumulator[(j / 5) - 1] = tunedRmseAccumulator[(j / 5) - 1] / ((double) repeat);
+                        lucsMaeAccumulator[(j / 5) - 1] = lucsMaeAccumulator[(j / 5) - 1] / repeat;
+                        lucsRmseAccumulator[(j / 5) - 1] = lucsRmseAccumulator[(j / 5) - 1] / repeat;
+                        tunedMaeAccumulator[(j / 5) - 1] = tunedMaeAccumulator[(j / 5) - 1] / repeat;
+                        tunedRmseAccumulator[(j / 5) - 1] = tunedRmseAccumulator[(j / 5) - 1] / repeat;
                     }
                 }
                 this.status = i + 1;
@@ -249,14 +249,14 @@ namespace LUCS_Evaluation
                     upRmseAccumulator[j] += upre.calculateRMSE(this.testingSet);
                     if (i == (repeat - 1))
                     {
-                        lucsMaeAccumulator[j] = lucsMaeAccumulator[j] / ((double) repeat);
-                        lucsRmseAccumulator[j] = lucsRmseAccumulator[j] / ((double) repeat);
-                        hybMaeAccumulator[j] = hybMaeAccumulator[j] / ((double) repeat);
-                        hybRmseAccumulator[j] = hybRmseAccumulator[j] / ((double) repeat);
-                        ipMaeAccumulator[j] = ipMaeAccumulator[j] / ((double) repeat);
-                        ipRmseAccumulator[j] = ipRmseAccumulator[j] / ((double) repeat);
-                        upMaeAccumulator[j] = upMaeAccumulator[j] / ((double) repeat);
-                        upRmseAccumulator[j] = upRmseAccumulator[j] / ((double) repeat);
+                        lucsMaeAccumulator[j] = lucsMaeAccumulator[j] / repeat;
+                        lucsRmseAccumulator[j] = lucsRmseAccumulator[j] / repeat;
+                        hybMaeAccumulator[j] = hybMaeAccumulator[j] / repeat;
+                        hybRmseAccumulator[j] = hybRmseAccumulator[j] / repeat;
+                        ipMaeAccumulator[j] = ipMaeAccumulator[j] / repeat;
+                        ipRmseAccumulator[j] = ipRmseAccumulator[j] / repeat;
+                        upMaeAccumulator[j] = upMaeAccumulator[j] / repeat;
+                        upRmseAccumulator[j] = upRmseAccumulator[j] / repeat;
                     }
                 }
                 this.status = i + 1;
@@ -323,17 +323,17 @@ namespace LUCS_Evaluation
                     code8RmseAccumulator[i] += lucspre.calculateRMSEMissing(this.testingSet, this.missingParam, 8);
                     if (j == (repeat - 1))
                     {
-                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / ((double) repeat);
-                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / ((double) repeat);
-                        code3RmseAccumulator[i] = code3RmseAccumulator[i] / ((double) repeat);
-                        code4RmseAccumulator[i] = code4RmseAccumulator[i] / ((double) repeat);
-                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / ((double) repeat);
-                        code5RmseAccumulator[i] = code5RmseAccumulator[i] / ((double) repeat);
-                        code6RmseAccumulator[i] = code6RmseAccumulator[i] / ((double) repeat);
-                        code7RmseAccumulator[i] = code7RmseAccumulator[i] / ((double) repeat);
-                        code8RmseAccumulator[i] = code8RmseAccumulator[i] / ((double) repeat);
-                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / ((double) repeat);
-                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / ((double) repeat);
+                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / repeat;
+                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / repeat;
+                        code3RmseAccumulator[i] = code3RmseAccumulator[i] / repeat;
+                        code4RmseAccumulator[i] = code4RmseAccumulator[i] / repeat;
+                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / repeat;
+                        code5RmseAccumulator[i] = code5RmseAccumulator[i] / repeat;
+                        code6RmseAccumulator[i] = code6RmseAccumulator[i] / repeat;
+                        code7RmseAccumulator[i] = code7RmseAccumulator[i] / repeat;
+                        code8RmseAccumulator[i] = code8RmseAccumulator[i] / repeat;
+                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / repeat;
+                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / repeat;
                     }
                 }
                 this.status = j + 1;
@@ -381,11 +381,11 @@ namespace LUCS_Evaluation
                     code2RmseAccumulator[i] += lucspre.calculateRMSENoise(this.testingSet, this.missingParam, 2);
                     if (j == (repeat - 1))
                     {
-                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / ((double) repeat);
-                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / ((double) repeat);
-                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / ((double) repeat);
-                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / ((double) repeat);
-                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / ((double) repeat);
+                        code1RmseAccumulator[i] = code1RmseAccumulator[i] / repeat;
+                        code0RmseAccumulator[i] = code0RmseAccumulator[i] / repeat;
+                        code2RmseAccumulator[i] = code2RmseAccumulator[i] / repeat;
+                        hybridRmseAccumulator[i] = hybridRmseAccumulator[i] / repeat;
+                        lucsRmseAccumulator[i] = lucsRmseAccumulator[i] / repeat;
                     }
                 }
                 this.status = j + 1;
@@ -426,8 +426,8 @@ namespace LUCS_Evaluation
             }
             for (int i = 0; i < 4; i++)
             {
-                maeOverAll[i] = maeOverAll[i] / ((double) repeat);
-                rmseOverAll[i] = rmseOverAll[i] / ((double) repeat);
+                maeOverAll[i] = maeOverAll[i] / repeat;
+                rmseOverAll[i] = rmseOverAll[i] / repeat;
             }
             new DataWriter().writeEvaluationOverAll(density, repeat, maeOverAll, rmseOverAll);
         }
@@ -472,7 +472,7 @@ namespace LUCS_Evaluation
                     {
                         for (int k = 0; k < RANK; k++)
                         {
-                            this.testingSet.Add(((((u * RANK) * RANK) * RANK) + (k * RANK * RANK)) + ((i * RANK) + j));
+                            this.testingSet.Add((u * RANK * RANK * RANK) + (k * RANK * RANK) + (i * RANK) + j);
                         }
                     }
                 }
@@ -491,7 +491,7 @@ namespace LUCS_Evaluation
                 {
                     for (int j = 0; j < RANK; j++)
                     {
-                        this.testingSet.Add(((((u * RANK) * RANK) * RANK) + (i * RANK * RANK)) + ((sc * RANK) + j));
+                        this.testingSet.Add((u * RANK * RANK * RANK) + (i * RANK * RANK) + (sc * RANK) + j);
                     }
                 }
             }
@@ -509,7 +509,7 @@ namespace LUCS_Evaluation
                 {
                     for (int j = 0; j < RANK; j++)
                     {
-                        this.testingSet.Add(((((u * RANK) * RANK) * RANK) + (l * RANK * RANK)) + ((i * RANK) + j));
+                        this.testingSet.Add((u * RANK * RANK * RANK) + (l * RANK * RANK) + (i * RANK) + j);
                     }
                 }
             }
@@ -528,7 +528,7 @@ namespace LUCS_Evaluation
             Random r = new Random();
             while (this.testingSet.Count < n)
             {
-                int s = r.Next(0, (int) Math.Pow((double) RANK, 4.0));
+                int s = r.Next(0, (int) Math.Pow(RANK, 4));
                 if (!this.testingSet.Contains(s))
                 {
                     this.testingSet.Add(s);
@@ -554,7 +554,7 @@ namespace LUCS_Evaluation
             }
             if (count != 0)
             {
-                return (sum / ((double) count));
+                return sum / count;
             }
             return -1.0;
         }
@@ -588,8 +588,8 @@ namespace LUCS_Evaluation
         /// </summary>
         private void setDensity(int d)
         {
-            int cDensity = (((d * RANK) * RANK) * RANK) / 100;
-            int hDensity = ((((d * RANK) * RANK) * RANK) * RANK) / 100;
+            int cDensity = (d * RANK * RANK * RANK) / 100;
+            int hDensity = (d * RANK * RANK * RANK * RANK) / 100;
             Random r = new Random();
             if (d < this.currentDensity)
             {
@@ -597,7 +597,7 @@ namespace LUCS_Evaluation
                 // reached its size.
                 while ((this.lucsDensity.Count > hDensity) || (this.cfDensity.Count > cDensity))
                 {
-                    int index = r.Next(0, (int) Math.Pow((double) RANK, 4.0));
+                    int index = r.Next(0, (int) Math.Pow(RANK, 4));
                     if (this.lucsDensity.Contains(index) && (this.lucsDensity.Count > hDensity))
                     {
                         this.lucsDensity.Remove(index);
@@ -612,13 +612,13 @@ namespace LUCS_Evaluation
             {
                 while ((this.lucsDensity.Count < hDensity) || (this.cfDensity.Count < cDensity))
                 {
-                    int index = r.Next(0, (int) Math.Pow((double) RANK, 4.0));
+                    int index = r.Next(0, (int) Math.Pow(RANK, 4));
                     if (!this.lucsDensity.Contains(index) && (this.lucsDensity.Count < hDensity))
                     {
                         this.lucsDensity.Add(index);
                     }
                     // CF entries are drawn only below 7^3 - 1, which is 342.
-                    if (!this.cfDensity.Contains(index) && ((index < ((int) (Math.Pow((double) RANK, 3.0) - 1.0))) && (this.cfDensity.Count < cDensity)))
+                    if (!this.cfDensity.Contains(index) && (index < (int) Math.Pow(RANK, 3) - 1) && (this.cfDensity.Count < cDensity))
                     {
                         this.cfDensity.Add(index);
                     }
@@ -651,7 +651,7 @@ namespace LUCS_Evaluation
                     {
                         for (int j = 0; j < RANK; j++)
                         {
-                            this.maskLucs[u, l, i, j] = this.lucsDensity.Contains(((((u * RANK) * RANK) * RANK) + (l * RANK * RANK)) + ((i * RANK) + j)) || (this.lucsDensity.Count == 0);
+                            this.maskLucs[u, l, i, j] = this.lucsDensity.Contains((u * RANK * RANK * RANK) + (l * RANK * RANK) + (i * RANK) + j) || (this.lucsDensity.Count == 0);
                         }
                     }
                 }

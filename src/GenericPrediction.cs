@@ -46,9 +46,9 @@ namespace LUCS_Evaluation
 
             // Sorts similarity in place, largest first, by exchange sort. The caller's array is
             // modified and afterwards is read by rank, not by position.
-            for (int i = 0; i < (similarity).Length; ++i)
+            for (int i = 0; i < similarity.Length; ++i)
             {
-                for (int j = i + 1; j < (similarity).Length; j++)
+                for (int j = i + 1; j < similarity.Length; j++)
                 {
                     if (similarity[j] > similarity[i])
                     {//swap similarity

@@ -32,7 +32,6 @@ namespace LUCS_Evaluation
                 tuneParameters(); 
                 isTuned = true; 
             }
-            double a = 0;
             // Any coordinate of -1 skips the weights, since they can only be indexed by full
             // coordinates.
             if (u == -1 || o == -1 || sc == -1 || sl == -1)
@@ -44,7 +43,7 @@ namespace LUCS_Evaluation
             double cls = calculateSimClassesImpact(u, o, sc, sl, statisticsMyModel, maskMyModel);
             double sloc = calculateSimServicesLocationImpact(u, o, sc, sl, statisticsMyModel, maskMyModel);
             //calculate tuned availability prediction
-            a = alfad[u, o, sc, sl] * uloc + betad[u, o, sc, sl] * load + gamad[u, o, sc, sl] * cls + deltad[u, o, sc, sl] * sloc;
+            double a = alfad[u, o, sc, sl] * uloc + betad[u, o, sc, sl] * load + gamad[u, o, sc, sl] * cls + deltad[u, o, sc, sl] * sloc;
 
             //Make sure availability is <=1
             if (a > 1) { a = 1; }
@@ -224,19 +223,19 @@ namespace LUCS_Evaluation
                         {
                             // Quadratic mean of one impact's RMSE across the four groupings, e.g.
                             // RMSEs 0.1, 0.1, 0.1, 0.3 give sqrt(0.12/4) ≈ 0.173.
-                            double mr = Math.Sqrt((Math.Pow(rmse[0, 0, u], 2) + Math.Pow(rmse[1, 0, u], 2) + Math.Pow(rmse[2, 0, u], 2) + Math.Pow(rmse[3, 0, u], 2)) / (double)4);
-                            double ml = Math.Sqrt((Math.Pow(rmse[0, 1, load], 2) + Math.Pow(rmse[1, 1, load], 2) + Math.Pow(rmse[2, 1, load], 2) + Math.Pow(rmse[3, 1, load], 2)) / (double)4);
-                            double mc = Math.Sqrt((Math.Pow(rmse[0, 2, c], 2) + Math.Pow(rmse[1, 2, c], 2) + Math.Pow(rmse[2, 2, c], 2) + Math.Pow(rmse[3, 2, c], 2)) / (double)4);
-                            double ms = Math.Sqrt((Math.Pow(rmse[0, 3, sloc], 2) + Math.Pow(rmse[1, 3, sloc], 2) + Math.Pow(rmse[2, 3, sloc], 2) + Math.Pow(rmse[3, 3, sloc], 2)) / (double)4);
+                            double mr = Math.Sqrt((Math.Pow(rmse[0, 0, u], 2) + Math.Pow(rmse[1, 0, u], 2) + Math.Pow(rmse[2, 0, u], 2) + Math.Pow(rmse[3, 0, u], 2)) / 4);
+                            double ml = Math.Sqrt((Math.Pow(rmse[0, 1, load], 2) + Math.Pow(rmse[1, 1, load], 2) + Math.Pow(rmse[2, 1, load], 2) + Math.Pow(rmse[3, 1, load], 2)) / 4);
+                            double mc = Math.Sqrt((Math.Pow(rmse[0, 2, c], 2) + Math.Pow(rmse[1, 2, c], 2) + Math.Pow(rmse[2, 2, c], 2) + Math.Pow(rmse[3, 2, c], 2)) / 4);
+                            double ms = Math.Sqrt((Math.Pow(rmse[0, 3, sloc], 2) + Math.Pow(rmse[1, 3, sloc], 2) + Math.Pow(rmse[2, 3, sloc], 2) + Math.Pow(rmse[3, 3, sloc], 2)) / 4);
                             // A zero RMSE makes its inverse infinite and the resulting weights
                             // NaN.
-                            double sum = ((double)1 / mr) + ((double)1 / ml) + ((double)1 / mc) + ((double)1 / ms);
-                            // Inverse-error weighting: errors 0.1, 0.2, 0.2, 0.4 give weights 0.4,
-                            // 0.2, 0.2, 0.1... normalised by sum 25 to 0.4, 0.2, 0.2, 0.2.
-                            alfad[u, load, c, sloc] = (double)1 / mr / sum;
-                            betad[u, load, c, sloc] = (double)1 / ml / sum;
-                            gamad[u, load, c, sloc] = (double)1 / mc / sum;
-                            deltad[u, load, c, sloc] = (double)1 / ms / sum;
+                            double sum = (1 / mr) + (1 / ml) + (1 / mc) + (1 / ms);
+                            // Inverse-error weighting: errors 0.1, 0.2, 0.2, 0.4 have inverses 10, 5,
+                            // 5, 2.5, which divided by their sum 22.5 give 0.44, 0.22, 0.22, 0.11.
+                            alfad[u, load, c, sloc] = 1 / mr / sum;
+                            betad[u, load, c, sloc] = 1 / ml / sum;
+                            gamad[u, load, c, sloc] = 1 / mc / sum;
+                            deltad[u, load, c, sloc] = 1 / ms / sum;
                         }
                     }
                 }
