@@ -83,9 +83,7 @@ namespace LUCS_Evaluation
                     steps++;
                     sumSim += similarity[i];
                     double averageMyService = this.averageServLocAvailability(indexes[i], source, mask);
-                    var serviceAvailability = 0.0;
-
-                    serviceAvailability = source[uLoc, overload, sClass, indexes[i]];
+                    double serviceAvailability = source[uLoc, overload, sClass, indexes[i]];
                     // Scales the neighbour's value by the ratio of the two locations' averages.
                     // Example: value 0.8, target average 0.6, neighbour average 0.9 gives
                     // 0.8*0.6/0.9 = 0.533 before weighting. A neighbour average of 0 would divide
@@ -221,9 +219,7 @@ namespace LUCS_Evaluation
                     steps++;
                     sumSim += similarity[i];
                     double averageMyService = this.averageClassAvailability(indexes[i], source, mask);
-                    var serviceAvailability = 0.0;
-
-                    serviceAvailability = source[uLoc, overload, indexes[i], sLoc];
+                    double serviceAvailability = source[uLoc, overload, indexes[i], sLoc];
                     // Like the location case, this divides by the neighbour class's average, so a
                     // class average of 0 makes the result infinite or NaN.
                     predictedResult += similarity[i] * serviceAvailability * averageCurrentClass / averageMyService;
@@ -326,7 +322,7 @@ namespace LUCS_Evaluation
             double sumSim = 0;
 
             // Entries the loop skips stay 0, which is not the marker 2. They only remain out of
-            // use because the loop at 390 reads just index 0.
+            // use because the loop below reads just index 0.
             for (int overload = 0; (overload < RANK) && (this.loadIntensity || (overload < 1)); overload++)
             {
                 if (currentOverload != overload)
@@ -359,8 +355,7 @@ namespace LUCS_Evaluation
                     steps++;
                     double averageMyService = this.averageOverloadAvailability(indexes[i], source, mask);
                     sumSim += similarity[i];
-                    var serviceAvailability = 0.0;
-                    serviceAvailability = source[uLoc, indexes[i], sClass, sLoc];
+                    double serviceAvailability = source[uLoc, indexes[i], sClass, sLoc];
                     predictedResult += similarity[i] * serviceAvailability * averageCurrentOverload / averageMyService;
                 }
 
@@ -488,9 +483,7 @@ namespace LUCS_Evaluation
                     steps++;
                     double averageMyUloc = this.averageUserLocAvailability(indexes[i], source, mask);
                     sumSim += similarity[i];
-                    var serviceAvailability = 0.0;
-
-                    serviceAvailability = source[indexes[i], overload, sClass, sLoc];
+                    double serviceAvailability = source[indexes[i], overload, sClass, sLoc];
                     predictedResult += similarity[i] * serviceAvailability * averageCurrentUloc / averageMyUloc;
                 }
 
@@ -1151,8 +1144,8 @@ namespace LUCS_Evaluation
         private int InjectNoise(int index, int noise)
         {
             int indexFinal = index;
-            // A new Random on each call seeds from the clock, so calls made close together can
-            // repeat the same choices.
+            // A new Random on each call; each takes its own seed, so calls made close together
+            // still draw different shifts.
             Random localRand = new Random();
 
             if (noise != 0)
